@@ -1,0 +1,11 @@
+using TELTATRO.CQRS.Core.Base;
+
+namespace Inventory.Core.Domain.Location.Events;
+
+/// <summary>
+/// Carries an optional reason that has already been trimmed.
+/// </summary>
+public class LocationDeactivated : DomainEvent
+{
+  public string Reason { get; set; }
+}
