@@ -1,4 +1,4 @@
-using TELTATRO.Tenancy.Core.Model;
+using B3.Tenancy.Core.Model;
 
 namespace Inventory.Core.Provisioning;
 

@@ -1,6 +1,5 @@
-using TELTATRO.Common.Logging;
-using TELTATRO.CQRS.Core.EventStore;
-using TELTATRO.CQRS.Core.Exceptions;
+using B3.Common.Logging;
+using B3.CQRS.Core.EventStore;
 using Inventory.Core.AnomalyDetection.Interfaces;
 using Inventory.Core.AnomalyDetection.Model;
 using Inventory.Core.AnomalyDetection.Model.Detection;
@@ -8,7 +7,6 @@ using Inventory.Core.AnomalyDetection.Model.Enums;
 using Inventory.Core.AnomalyDetection.ReadModel;
 using Inventory.Core.AnomalyDetection.ReadModel.QueryHandlers;
 using Inventory.Core.AnomalyDetection.ReadModel.WriteHandlers;
-using Inventory.Core.Domain.InventoryItem.Model.Model.Events;
 using Inventory.Core.Domain.InventoryItem.ReadModel.QueryHandlers;
 using System.Text.Json;
 

@@ -1,5 +1,5 @@
-using TELTATRO.CQRS.Core.EventStore;
-using TELTATRO.Common.Logging;
+using B3.CQRS.Core.EventStore;
+using B3.Common.Logging;
 using Inventory.Core.AnomalyDetection.Interfaces;
 using Inventory.Core.AnomalyDetection.Model;
 

@@ -1,4 +1,3 @@
-using Inventory.Core.Domain.InventoryItem.Model.Model.Events;
 
 namespace Inventory.Core.AnomalyDetection.Model;
 

@@ -1,6 +1,6 @@
-using TELTATRO.Common.Logging;
-using TELTATRO.CQRS.Core.EventStore;
-using TELTATRO.CQRS.Core.ReadModel;
+using B3.Common.Logging;
+using B3.CQRS.Core.EventStore;
+using B3.CQRS.Core.ReadModel;
 using Inventory.Core.Domain.InventoryItem.Events;
 using Inventory.Core.Domain.InventoryItem.Model;
 

@@ -1,5 +1,5 @@
-using TELTATRO.CQRS.Core.CQRS;
-using TELTATRO.Data.Core.Repositories;
+using B3.CQRS.Core.CQRS;
+using B3.Data.Core.Repositories;
 using Inventory.Core.Contracts;
 using Inventory.Core.Domain.CountingSession.Commands;
 using Inventory.Core.Domain.InventoryItem.Commands;
@@ -15,7 +15,7 @@ namespace Inventory.Core.Domain.Services;
 /// </summary>
 public class CountingDomainService
 {
-  readonly TELTATRO.Common.Logging.IErrorLogger _errorLogger;
+  readonly B3.Common.Logging.IErrorLogger _errorLogger;
   readonly ICommandSender _commandSender;
   readonly IEntityRepositoryCache<Domain.InventoryItem.ReadModel.CurrentStock, Guid> _currentStockRepositoryCache;
   readonly IEntityRepositoryCache<Domain.InventoryItem.ReadModel.InventoryTemporaryItemLastCountAtLocation, Guid> _inventoryItemLastCountRepositoryCache;
@@ -23,7 +23,7 @@ public class CountingDomainService
   readonly IEntityRepositoryCache<Domain.Location.ReadModel.LocationRecord, Guid> _locationRepositoryCache;
 
   public CountingDomainService(
-    TELTATRO.Common.Logging.IErrorLogger errorLogger,
+    B3.Common.Logging.IErrorLogger errorLogger,
     ICommandSender commandSender,
     IEntityRepositoryCache<Domain.InventoryItem.ReadModel.CurrentStock, Guid> currentStockRepositoryCache,
     IEntityRepositoryCache<Domain.InventoryItem.ReadModel.InventoryTemporaryItemLastCountAtLocation, Guid> inventoryItemLastCountRepositoryCache,
@@ -89,7 +89,7 @@ public class CountingDomainService
     {
       if (item.ItemQuantity == null)
       {
-        _errorLogger.AddToErrorLog(new TELTATRO.Common.ErrorHandling.Exceptions.SimpleFriendlyException($"Item '{item.ItemName}' has null quantity.  It was excluded from the count.", ""), TELTATRO.Common.Logging.LogMetaData.Create(tenantCode, item.ItemName));
+        _errorLogger.AddToErrorLog(new B3.Common.ErrorHandling.Exceptions.SimpleFriendlyException($"Item '{item.ItemName}' has null quantity.  It was excluded from the count.", ""), B3.Common.Logging.LogMetaData.Create(tenantCode, item.ItemName));
         continue;
       }
       // After cancellation the loop keeps going but sends nothing more, and the early return below

@@ -10,6 +10,8 @@ namespace Inventory.Core.Intelligence.Interfaces
     {
         /// <summary>
         /// Computes a full ConsumptionProfile for the specified item+location pair.
+        /// Takes both the aggregate ID and the friendly IDs, so the caller must resolve them to the
+        /// same item.
         /// </summary>
         /// <param name="tenantCode">The tenant code.</param>
         /// <param name="inventoryItemAggregateID">The aggregate ID of the inventory item.</param>

@@ -12,6 +12,7 @@ namespace Inventory.Core.Intelligence.Interfaces
         /// Computes a suggested Par Level and Reorder Point from a consumption profile.
         /// SuggestedReorderPoint = AvgDaily * LeadTime + (Z * StdDev * sqrt(LeadTime));
         /// SuggestedParQuantity = SuggestedReorderPoint + AvgDaily * LeadTime.
+        /// Caller is responsible for resolving the unit cost.
         /// </summary>
         /// <param name="profile">The consumption profile for this item+location.</param>
         /// <param name="unitCost">Current unit cost (C/U) for estimating savings.</param>

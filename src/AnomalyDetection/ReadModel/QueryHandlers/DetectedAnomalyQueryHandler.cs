@@ -1,4 +1,4 @@
-using TELTATRO.Data.Core.Repositories;
+using B3.Data.Core.Repositories;
 using Inventory.Core.AnomalyDetection.Model;
  
 

@@ -76,29 +76,12 @@ namespace Inventory.Core.Domain.InventoryItem.Commands
     {
         public decimal Cost { get; set; }
     }
-    public class SortItem : DomainCommand
-    {
-        public int SortNumber { get; set; }
-    }
     public class ChangeItemSKU : DomainCommand
     {
         public string SKU { get; set; } = null!;
     }
     public class ArchiveItem : DomainCommand
     {
-    }
-    public class DeleteItem: DomainCommand
-    {
-    }
-    /// <summary>
-    /// The quantity is a positive amount to subtract. A negative value is rejected when applied.
-    /// </summary>
-    public class RemoveItemQuantity: DomainCommand
-    {
-        public decimal QtyRemoved { get; set; }
-        public string? Unit { get; set; }
-        public string? LocationFriendlyID { get; set; }
-        public string? QtyChangeReason { get; set; }
     }
     /// <summary>
     /// The quantity is a positive amount to add. A negative value is rejected when applied.

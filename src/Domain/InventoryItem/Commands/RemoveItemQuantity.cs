@@ -4,6 +4,9 @@ using Inventory.Core.Domain.InventoryItem.Events;
 
 namespace Inventory.Core.Domain.InventoryItem.Commands
 {
+    /// <summary>
+    /// The quantity is a positive amount to subtract. A negative value is rejected when applied.
+    /// </summary>
     public class RemoveItemQuantity : DomainCommand
     {
         /// <summary>

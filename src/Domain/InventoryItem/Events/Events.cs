@@ -1,5 +1,3 @@
-using Inventory.Core.Domain.Enums;
-
 using B3.CQRS.Core.Base;
 
 namespace Inventory.Core.Domain.InventoryItem.Events

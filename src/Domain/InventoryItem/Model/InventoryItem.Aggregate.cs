@@ -1,4 +1,3 @@
-using Inventory.Core.Domain.Enums;
 using Inventory.Core.Domain.InventoryItem.Commands;
 using Inventory.Core.Domain.InventoryItem.Events;
 using System.ComponentModel.DataAnnotations;

@@ -1,5 +1,5 @@
-using TELTATRO.Data.Core;
-using TELTATRO.Data.Core.DapperContrib;
+using B3.Data.Core;
+using B3.Data.Core.DapperContrib;
 using Inventory.Core.Domain.InventoryItem.Model;
 using System.ComponentModel.DataAnnotations;
 

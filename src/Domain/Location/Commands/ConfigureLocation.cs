@@ -1,4 +1,4 @@
-using TELTATRO.CQRS.Core.Base;
+using B3.CQRS.Core.Base;
 
 namespace Inventory.Core.Domain.Location.Commands;
 

@@ -1,5 +1,5 @@
-using TELTATRO.CQRS.Core.Base;
-using TELTATRO.CQRS.Core.CQRS;
+using B3.CQRS.Core.Base;
+using B3.CQRS.Core.CQRS;
 using Inventory.Core.Domain.Location.Commands;
 using Inventory.Core.Domain.Location.Events;
 

@@ -1,6 +1,6 @@
-using TELTATRO.Data.Core;
-using TELTATRO.Data.Core.Dictionaries;
-using TELTATRO.Data.Core.DapperContrib;
+using B3.Data.Core;
+using B3.Data.Core.Dictionaries;
+using B3.Data.Core.DapperContrib;
 using Newtonsoft.Json;
 
 namespace Inventory.Core.Domain.Location.ReadModel;

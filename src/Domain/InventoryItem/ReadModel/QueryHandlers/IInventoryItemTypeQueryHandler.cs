@@ -19,5 +19,5 @@ public interface IInventoryItemTypeQueryHandler
     /// Only this lookup takes a cancellation token; the friendly ID is the identifier shown on
     /// screens.
     /// </summary>
-    Task<InventoryItemType> GetByFriendlyID(string friendlyID, string tenantCode, CancellationToken cancellationToken);
+    Task<InventoryItemType> GetByFriendlyID(string friendlyID, string tenantCode, CancellationToken cancellationToken = default);
 }

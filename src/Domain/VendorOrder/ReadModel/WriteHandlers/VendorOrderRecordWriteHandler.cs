@@ -1,6 +1,7 @@
 using B3.CQRS.Core.EventStore;
 using B3.CQRS.Core.ReadModel;
 using B3.Data.Core.Repositories;
+using Inventory.Core.Domain.VendorOrder.Commands;
 using Inventory.Core.Domain.VendorOrder.Events;
 using Inventory.Core.Domain.VendorOrder.Model;
 using B3.Data.Core;
