@@ -1,7 +1,10 @@
+using B3.CQRS.Core.Base;
 using B3.CQRS.Core.EventStore;
 using B3.Common.Logging;
 using Inventory.Core.AnomalyDetection.Interfaces;
 using Inventory.Core.AnomalyDetection.Model;
+using Inventory.Core.Domain.InventoryItem.ReadModel.QueryHandlers;
+using Inventory.Core.Domain.Location.ReadModel;
 
 namespace Inventory.Core.AnomalyDetection.Implementation;
 
@@ -12,13 +15,16 @@ public class EventStoreStreamReader : IEventStreamReader
 {
     private readonly IEventStoreFactory _eventStoreFactory;
     private readonly IErrorLogger _errorLogger;
+    private readonly IInventoryItemTypeQueryHandler _inventoryItemTypeQueryHandler;
 
     public EventStoreStreamReader(
         IEventStoreFactory eventStoreFactory,
-        IErrorLogger errorLogger)
+        IErrorLogger errorLogger,
+        IInventoryItemTypeQueryHandler inventoryItemTypeQueryHandler)
     {
         _eventStoreFactory = eventStoreFactory;
         _errorLogger = errorLogger;
+        _inventoryItemTypeQueryHandler = inventoryItemTypeQueryHandler;
     }
 
     /// <summary>
@@ -64,8 +70,19 @@ public class EventStoreStreamReader : IEventStreamReader
     {
         try
         {
-            throw new NotImplementedException(
-                "Implement by querying your read model for items at this location, then calling ReadInventoryItemEvents for each");
+            // The items at this location come from the item read model, which keys them by the
+            // location's name; the name comes from the Location aggregate.
+            var eventStore = await _eventStoreFactory.Create(tenantCode, "", _errorLogger, true);
+            var location = await AggregateFactory.GetHydratedAggregate<Inventory.Core.Domain.Location.Model.Location>(
+                locationID, tenantCode, eventStore, cancellationToken);
+            var items = await _inventoryItemTypeQueryHandler.GetByLocation(new LocationRecord(locationID, location.LocationName), tenantCode);
+
+            var eventsByItem = new Dictionary<Guid, List<InventoryEventWrapper>>();
+            foreach (var item in items)
+            {
+                eventsByItem[item.InventoryItemAggregateID] = await ReadInventoryItemEvents(tenantCode, item.InventoryItemAggregateID, cancellationToken);
+            }
+            return eventsByItem;
         }
         catch (Exception ex)
         {
@@ -116,7 +133,7 @@ public class EventStoreStreamReader : IEventStreamReader
             EventType = rawEvent.EventName,
             Created = rawEvent.Created,
             UserID = rawEvent.CreatedBy,
-            EventNumber = 0,
+            EventNumber = rawEvent.EventNumber,
             RawEventData = rawEvent.Data
         };
 

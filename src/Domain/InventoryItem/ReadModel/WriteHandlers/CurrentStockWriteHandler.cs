@@ -141,8 +141,8 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
         }
 
         /// <summary>
-        /// Deletes by aggregate ID with no rebuild, so the item need not still hydrate from the
-        /// event store.
+        /// Deletes the item's rows, found by InventoryItemAggregateID, with no rebuild, so the item
+        /// need not still hydrate from the event store.
         /// </summary>
         public async Task Apply(ItemDeleted e, string tenantCode)
         {
@@ -150,7 +150,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 
             if (repositoryCurrentStock != null)
             {
-                await repositoryCurrentStock.Delete(e.AggregateID);
+                await repositoryCurrentStock.DeleteBy(nameof(CurrentStock.InventoryItemAggregateID), e.AggregateID);
             }
             else
             {

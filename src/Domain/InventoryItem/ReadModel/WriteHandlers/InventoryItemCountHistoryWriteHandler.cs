@@ -68,8 +68,8 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
         }
 
         /// <summary>
-        /// Delete is called with the item's aggregate ID, not the history rows' own _id values;
-        /// which rows it removes depends on the repository.
+        /// Deletes every history row of the item, found by InventoryItemAggregateID, since each row
+        /// has its own _id.
         /// </summary>
         public async Task Apply(ItemDeleted e, string tenantCode)
         {
@@ -77,7 +77,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 
             if (repositoryInventoryItemCountHistory != null)
             {
-                await repositoryInventoryItemCountHistory.Delete(e.AggregateID);
+                await repositoryInventoryItemCountHistory.DeleteBy(nameof(InventoryItemCountHistory.InventoryItemAggregateID), e.AggregateID);
             }
             else
             {

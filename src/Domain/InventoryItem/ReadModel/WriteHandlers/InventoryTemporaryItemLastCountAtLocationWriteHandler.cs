@@ -41,11 +41,11 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 				throw new NullReferenceException(nameof(eventStore));
 			}
 
-			// The delete on a final count uses the event's AggregateID. Records created below get
-			// a fresh random _id instead.
+			// A final count deletes the item's records, found by InventoryItemAggregateID, since
+			// records created below get a fresh random _id.
 			if (e.IsFinalSubmitCount)
 			{
-				await tempRepository.Delete(e.AggregateID);
+				await tempRepository.DeleteBy(nameof(InventoryTemporaryItemLastCountAtLocation.InventoryItemAggregateID), e.AggregateID);
 			}
 			else
 			{

@@ -13,9 +13,8 @@ public class VendorOrderReportQuery(IVendorOrderRecordQueryHandler vendorOrderRe
 {
     public async Task<VendorOrderReportData> GetVendorOrderReportData(LocalDate selectedOrderDate, string tenantCode, string vendorName)
     {
-        // The report covers every placed order on the date, across all vendors; vendorName only
-        // labels the result and does not filter the items.
-        var items = await GetAllVendorOrderRecordItems(selectedOrderDate, tenantCode);
+        // The report covers the vendor's placed orders on the date.
+        var items = (await GetAllVendorOrderRecordItems(selectedOrderDate, tenantCode)).Where(x => x.Vendor == vendorName).ToArray();
 
         return new VendorOrderReportData()
         {            
