@@ -72,7 +72,7 @@ foreach (var item in items)
     await wiring.AnomalyEngine.AnalyzeInventoryItem(tenant, InventoryItem.GetFriendlyID(location, item.Name, item.Unit), location, default);
 }
 Console.WriteLine();
-Console.WriteLine(await wiring.AnomalyEngine.GenerateTenantReport(tenant, from, DateTime.UtcNow.AddDays(1), ReportFormat.Markdown, default));
+Console.WriteLine(await wiring.AnomalyEngine.GenerateTenantReport(tenant, from, DateTime.UtcNow, ReportFormat.Markdown, default));
 
 /// <summary>Prints the counting service's progress as it comes.</summary>
 class ConsoleProgress : IProgress<(string message, int percent)>
