@@ -33,12 +33,7 @@ namespace B3.CQRS.Core.CQRS
         /// <summary>Registers an ISubscribeToAsync subscriber or a CommandPolicyBase policy.</summary>
         public CommandSender Register(object subscriberOrPolicy)
         {
-            var isPolicy = false;
-            for (var t = subscriberOrPolicy.GetType(); t != null; t = t.BaseType)
-            {
-                isPolicy |= t.IsGenericType && t.GetGenericTypeDefinition() == typeof(CommandPolicyBase<,>);
-            }
-            (isPolicy ? _policies : _subscribers).Add(subscriberOrPolicy);
+            (PolicyBase(subscriberOrPolicy.GetType()) != null ? _policies : _subscribers).Add(subscriberOrPolicy);
             return this;
         }
 
@@ -97,16 +92,21 @@ namespace B3.CQRS.Core.CQRS
                 ?? throw new InvalidOperationException($"No aggregate handles the command '{commandType.Name}'.");
         }
 
-        private static bool IsPolicyFor(Type policyType, Type commandType, Type aggregateType)
+        private static bool IsPolicyFor(Type policyType, Type commandType, Type aggregateType) =>
+            PolicyBase(policyType)?.GenericTypeArguments is [var policyCommand, var policyAggregate]
+            && policyCommand == commandType && policyAggregate == aggregateType;
+
+        /// <summary>The CommandPolicyBase that the type derives from, or null when it is no policy.</summary>
+        private static Type PolicyBase(Type type)
         {
-            for (var t = policyType; t != null; t = t.BaseType)
+            for (var t = type; t != null; t = t.BaseType)
             {
                 if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(CommandPolicyBase<,>))
                 {
-                    return t.GenericTypeArguments[0] == commandType && t.GenericTypeArguments[1] == aggregateType;
+                    return t;
                 }
             }
-            return false;
+            return null;
         }
     }
 }
