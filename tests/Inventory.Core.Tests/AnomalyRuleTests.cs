@@ -75,7 +75,7 @@ public class AnomalyRuleTests
     public async Task CalculateBaseline_summarises_final_counts_and_UpdateBaseline_moves_only_dates_and_totals()
     {
         var events = new List<InventoryEventWrapper> { Final(Noon, 2), Final(Noon.AddDays(1), 4, "bob"), Final(Noon.AddDays(2), 6, "bob"), Final(Noon.AddDays(3), 8, "bob"),
-            new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(1) }, new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(3) } };
+            new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(1) }, new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(3).AddHours(1) } };
         var calculator = new BaselineCalculator();
 
         var baseline = await calculator.CalculateBaseline("t", Guid.NewGuid(), "Bar", events, default);
@@ -83,6 +83,7 @@ public class AnomalyRuleTests
         Assert.Equal((5m, 2m, 8m, 4m, 2m, 6m, 8m, 4), (q.Mean, q.Minimum, q.Maximum, q.Median, q.P25, q.P75, q.P95, q.SampleSize));
         Assert.Equal(2.236, Math.Round((double)q.StandardDeviation, 3));
         Assert.Equal(2m, baseline.ConsumptionStats.AverageDailyConsumption);
+        Assert.Equal((2, 2.04), (baseline.ConsumptionStats.TotalReorderEvents, Math.Round(baseline.ConsumptionStats.AverageDaysBetweenReorders, 2)));
         Assert.Equal([12], baseline.TimePatternStats.TypicalCountingHours);
         Assert.Equal(24.0, baseline.TimePatternStats.AverageHoursBetweenCounts);
         Assert.Equal(("bob", 2), (baseline.UserBehaviorStats.PrimaryCountingUser, baseline.UserBehaviorStats.UniqueUserCount));

@@ -53,7 +53,7 @@ namespace Inventory.Core.AnomalyDetection.Implementation
                 baseline.TimePatternStats = CalculateTimePatternStatistics(finalCountEvents);
 
                 // Calculate consumption rate statistics (requires multiple events over time)
-                baseline.ConsumptionStats = CalculateConsumptionStatistics(finalCountEvents);
+                baseline.ConsumptionStats = CalculateConsumptionStatistics(finalCountEvents, historicalEvents);
 
                 // Calculate user behavior statistics
                 baseline.UserBehaviorStats = CalculateUserBehaviorStatistics(finalCountEvents);
@@ -193,7 +193,7 @@ namespace Inventory.Core.AnomalyDetection.Implementation
         /// <summary>
         /// Calculates consumption rate statistics.
         /// </summary>
-        private ConsumptionRateStatistics CalculateConsumptionStatistics(List<InventoryEventWrapper> events)
+        private ConsumptionRateStatistics CalculateConsumptionStatistics(List<InventoryEventWrapper> events, List<InventoryEventWrapper> allEvents)
         {
             var stats = new ConsumptionRateStatistics();
             var sortedEvents = events.Where(e => e.Quantity.HasValue).OrderBy(e => e.Created).ToList();
@@ -227,8 +227,8 @@ namespace Inventory.Core.AnomalyDetection.Implementation
                 }
             }
 
-            // Calculate reorder statistics
-            var reorderEvents = events.Where(e => e.EventType.EndsWith("ItemCountWasBelowReorderPoint")).ToList();
+            // Calculate reorder statistics from the whole history; the final counts hold none
+            var reorderEvents = allEvents.Where(e => e.EventType.EndsWith("ItemCountWasBelowReorderPoint")).ToList();
             stats.TotalReorderEvents = reorderEvents.Count;
 
             if (reorderEvents.Count >= 2)
