@@ -74,7 +74,8 @@ public class AnomalyRuleTests
     [Fact]
     public async Task CalculateBaseline_summarises_final_counts_and_UpdateBaseline_moves_only_dates_and_totals()
     {
-        var events = new List<InventoryEventWrapper> { Final(Noon, 2), Final(Noon.AddDays(1), 4, "bob"), Final(Noon.AddDays(2), 6, "bob"), Final(Noon.AddDays(3), 8, "bob"),
+        var events = new List<InventoryEventWrapper> { new() { EventType = "ItemAdded", Created = Noon, RawEventData = new Dictionary<string, object> { ["Name"] = "Gin", ["Unit"] = "bottle" } },
+            Final(Noon, 6), Final(Noon.AddDays(1), 4, "bob"), Final(Noon.AddDays(2), 2, "bob"), Final(Noon.AddDays(3), 8, "bob"),
             new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(1) }, new() { EventType = "ItemCountWasBelowReorderPoint", Created = Noon.AddDays(3).AddHours(1) } };
         var calculator = new BaselineCalculator();
 
@@ -82,16 +83,17 @@ public class AnomalyRuleTests
         var q = baseline.QuantityStats;
         Assert.Equal((5m, 2m, 8m, 4m, 2m, 6m, 8m, 4), (q.Mean, q.Minimum, q.Maximum, q.Median, q.P25, q.P75, q.P95, q.SampleSize));
         Assert.Equal(2.236, Math.Round((double)q.StandardDeviation, 3));
-        Assert.Equal(2m, baseline.ConsumptionStats.AverageDailyConsumption);
+        Assert.Equal("Bar:Gin,bottle", baseline.InventoryItemFriendlyID);
+        Assert.Equal((2m, 0m), (baseline.ConsumptionStats.AverageDailyConsumption, baseline.ConsumptionStats.StdDevDailyConsumption));
         Assert.Equal((2, 2.04), (baseline.ConsumptionStats.TotalReorderEvents, Math.Round(baseline.ConsumptionStats.AverageDaysBetweenReorders, 2)));
         Assert.Equal([12], baseline.TimePatternStats.TypicalCountingHours);
         Assert.Equal(24.0, baseline.TimePatternStats.AverageHoursBetweenCounts);
         Assert.Equal(("bob", 2), (baseline.UserBehaviorStats.PrimaryCountingUser, baseline.UserBehaviorStats.UniqueUserCount));
-        Assert.Equal(6, baseline.TotalEventCount);
+        Assert.Equal(7, baseline.TotalEventCount);
         Assert.Null(await calculator.CalculateBaseline("t", Guid.NewGuid(), "Bar", [], default));
 
         var updated = await calculator.UpdateBaseline(baseline, [Final(Noon.AddDays(9), 50)], default);
-        Assert.Equal((Noon, Noon.AddDays(9), 7, 5m), (updated.FirstEventDate, updated.LastEventDate, updated.TotalEventCount, updated.QuantityStats.Mean));
+        Assert.Equal((Noon, Noon.AddDays(9), 8, 5m), (updated.FirstEventDate, updated.LastEventDate, updated.TotalEventCount, updated.QuantityStats.Mean));
     }
 
     private class Probe(string name, bool requiresBaseline, bool fails = false) : IAnomalyDetector

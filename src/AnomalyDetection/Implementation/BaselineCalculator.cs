@@ -25,12 +25,15 @@ namespace Inventory.Core.AnomalyDetection.Implementation
                 return null;
             }
 
+            // The item's friendly ID comes from the latest event that carries its name and unit
+            var itemData = historicalEvents.Select(e => e.RawEventData).OfType<IDictionary<string, object>>().LastOrDefault(d => d.ContainsKey("Name"));
+
             // Create basic baseline structure
             var baseline = new InventoryItemBaseline
             {
                 TenantCode = tenantCode,
                 InventoryItemID = inventoryItemID,
-                InventoryItemFriendlyID = historicalEvents.FirstOrDefault()?.RawEventData?.ToString(),
+                InventoryItemFriendlyID = itemData == null ? null : Domain.InventoryItem.Model.InventoryItem.GetFriendlyID(locationFriendlyID, itemData["Name"]?.ToString(), itemData.TryGetValue("Unit", out var unit) ? unit?.ToString() : null),
                 LocationFriendlyID = locationFriendlyID,
                 FirstEventDate = historicalEvents.Min(e => e.Created),
                 LastEventDate = historicalEvents.Max(e => e.Created),
@@ -209,13 +212,11 @@ namespace Inventory.Core.AnomalyDetection.Implementation
                     var daysBetween = (sortedEvents[i].Created - sortedEvents[i - 1].Created).TotalDays;
 
                     // Counts with equal timestamps are skipped, which also avoids dividing by zero
-                    // days.
-                    if (daysBetween > 0)
+                    // days. Restocks (a higher later count) are not usage and are skipped too.
+                    if (daysBetween > 0 && decrease >= 0)
                     {
                         var dailyRate = decrease / (decimal)daysBetween;
-                        // The absolute value means restocks count as usage too. Going from 10 to
-                        // 30 over 2 days adds a rate of 10, the same as going from 30 to 10.
-                        decreases.Add(Math.Abs(dailyRate));
+                        decreases.Add(dailyRate);
                     }
                 }
 
