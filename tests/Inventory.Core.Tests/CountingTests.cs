@@ -71,7 +71,8 @@ public class CountingTests(TenantFixture f) : IClassFixture<TenantFixture>
         var neverStarted = Guid.NewGuid();
         await f.Send(new CompleteCountingSession { AggregateID = neverStarted, LocationFriendlyID = "Bar", ItemsCountedTotal = 2 });
         session = await Session(neverStarted);
-        Assert.Equal((CountingSessionStatus.Completed, Constants.ERR_COUNTING_SESSION_NOT_STARTED), (session.Status, session.ErrorMessage));
+        Assert.Equal(((DateTime?)null, Constants.ERR_COUNTING_SESSION_NOT_STARTED), (session.CompletedAt, session.ErrorMessage));
+        Assert.NotEqual(CountingSessionStatus.Completed, session.Status);
         Assert.True(session.HasError);
         await Assert.ThrowsAsync<ArgumentNullException>(() => f.Send(new StartCountingSession { AggregateID = Guid.NewGuid(), LocationFriendlyID = "Bar", Platform = "" }));
     }

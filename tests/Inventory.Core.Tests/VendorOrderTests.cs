@@ -37,7 +37,7 @@ public class VendorOrderTests(TenantFixture f) : IClassFixture<TenantFixture>
         var record = await f.Wiring.VendorOrders.GetByVendorOrderID(f.Tenant, id);
         Assert.Equal([("Limes", 9m), ("Mint", 4m)], record.Items.Select(i => (i.ItemName, i.Quantity)).Order());
         Assert.Equal(("Placed", true, "Patio", new LocalDate(2026, 1, 2)), (record.Status, record.IsVendorOrderPlaced, record.TiedToLocationFriendlyID, record.OrderDate));
-        Assert.Equal("buyer", record.UpdatedBy);
+        Assert.Equal(("buyer", "buyer"), (record.CreatedBy, record.UpdatedBy));
     }
 
     [Fact]

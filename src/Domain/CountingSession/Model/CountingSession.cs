@@ -85,8 +85,7 @@ namespace Inventory.Core.Domain.CountingSession.Model
             // StartedAt only keeps its default value when no started event has been applied.
             if (this.StartedAt == default)
             {
-                // The error event is yielded first, and the method then goes on to yield the
-                // completed event as well.
+                // Only the error event is yielded; an unstarted session is not completed.
                 yield return new CountingSessionErrorOccurred
                 {
                     ID = Guid.NewGuid(),
@@ -95,6 +94,7 @@ namespace Inventory.Core.Domain.CountingSession.Model
                     Created = DateTime.UtcNow,
                     ErrorMessage = Configuration.Constants.ERR_COUNTING_SESSION_NOT_STARTED
                 };
+                yield break;
             }
 
             // Duration is measured against the server clock; for example, a start at 10:00 and a

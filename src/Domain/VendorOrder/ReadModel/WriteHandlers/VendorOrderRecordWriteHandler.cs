@@ -53,8 +53,8 @@ public class VendorOrderRecordWriteHandler(IEntityRepositoryCache<VendorOrderRec
             TiedToLocationFriendlyID = aggregate.TiedToLocationFriendlyID
         };
 
-        // Only the creation event sets CreatedBy; every other event sets UpdatedBy, and the unset
-        // field is left at its default on the new record.
+        // Only the creation event sets CreatedBy; every other event sets UpdatedBy and keeps the
+        // stored record's CreatedBy.
         if (isVendorOrderCreated)
         {
             record.CreatedBy = createdBy;
@@ -62,10 +62,10 @@ public class VendorOrderRecordWriteHandler(IEntityRepositoryCache<VendorOrderRec
         else
         {
             record.UpdatedBy = createdBy;
+            record.CreatedBy = (await repository.GetByID(aggregateID))?.CreatedBy;
         }
 
-        // Upsert replaces the record by _id, so CreatedBy survives only if the repository merges
-        // rather than replaces.
+        // Upsert replaces the record by _id.
         await repository.Upsert(record);
     }
 
