@@ -181,10 +181,10 @@ public class AnomalyContextAssembler : IAnomalyContextAssembler
 
             var location = new LocationRecord { LocationName = locationFriendlyID };
             var currentStocks = await _currentStockQuery.GetCurrentStockByLocation(location, tenantCode);
-            // ToDictionary throws on two stock rows with the same item name. The catch below then
-            // returns no peers at all.
+            // Stock rows are keyed by friendly ID (location, name and unit), so an item stocked in
+            // several units keeps one row per unit.
             var stockLookup = currentStocks
-                .ToDictionary(s => s.InventoryItemName, s => s);
+                .ToDictionary(s => s.FriendlyID, s => s);
 
             var peers = new List<PeerItemMovement>();
 
@@ -195,7 +195,7 @@ public class AnomalyContextAssembler : IAnomalyContextAssembler
                 i.LocationFriendlyID == locationFriendlyID))
             {
                 // Peers without a current-stock row are left out.
-                if (stockLookup.TryGetValue(item.Name, out var stock))
+                if (stockLookup.TryGetValue(item.FriendlyID, out var stock))
                 {
                     peers.Add(new PeerItemMovement
                     {
