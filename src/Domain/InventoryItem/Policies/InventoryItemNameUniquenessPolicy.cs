@@ -2,6 +2,7 @@ using B3.Common.ErrorHandling.Exceptions;
 using B3.CQRS.Core.Base;
 using B3.CQRS.Core.CQRS;
 using Inventory.Core.Domain.InventoryItem.Commands;
+using Inventory.Core.Domain.InventoryItem.Events;
 using Inventory.Core.Domain.InventoryItem.Model;
 using Inventory.Core.Domain.InventoryItem.ReadModel.QueryHandlers;
 
@@ -24,7 +25,7 @@ namespace Inventory.Core.Domain.InventoryItem.Policies
 		{
 			// Only runs the check when the command produced an ItemAdded event, matched by type
 			// name.
-			if (newlyProducedEvent.GetType().Name == "ItemAdded")
+			if (newlyProducedEvent.GetType().Name == nameof(ItemAdded))
 			{
 				var id = Model.InventoryItem.GetFriendlyID(command.LocationFriendlyID, command.Name, command.Unit);
 				// The check reads the read model, so an item added but not yet projected will not

@@ -1,6 +1,7 @@
 using B3.Data.Core;
 using B3.Data.Core.Dictionaries;
 using B3.Data.Core.DapperContrib;
+using Inventory.Core.Configuration;
 using Newtonsoft.Json;
 
 namespace Inventory.Core.Domain.Location.ReadModel;
@@ -44,10 +45,9 @@ public class LocationRecord : PersistableEntity, IEquatable<LocationRecord>
   public string TimeZone { get; set; }
 
   /// <summary>
-  /// The column name includes a mapping suffix. MapLocationFromRawData reads the same key, so the
-  /// two must stay in step.
+  /// The column name includes a mapping suffix. MapLocationFromRawData reads the same key.
   /// </summary>
-  [ColumnMap("VendorOrderNotificationMode[DL(VendorOrderNotificationMode)]")]
+  [ColumnMap(Constants.VendorOrderNotificationModeColumnName)]
   public VendorOrderNotificationModes VendorOrderNotificationMode { get; set; }
 
   public LocationRecord() { }
@@ -103,7 +103,7 @@ public class LocationRecord : PersistableEntity, IEquatable<LocationRecord>
     {
       ID = locationRaw.GetSafeGuidValue("_id") ?? Guid.Empty,
       LocationName = locationRaw.GetSafeStringValue("LocationName"),
-      VendorOrderNotificationMode = locationRaw.GetSafeEnumValue<VendorOrderNotificationModes>("VendorOrderNotificationMode[DL(VendorOrderNotificationMode)]"),
+      VendorOrderNotificationMode = locationRaw.GetSafeEnumValue<VendorOrderNotificationModes>(Constants.VendorOrderNotificationModeColumnName),
       TimeZone = locationRaw.GetSafeStringValue("TimeZone")
     };
   }

@@ -4,6 +4,7 @@ using B3.CQRS.Core.EventStore;
 using B3.CQRS.Core.ReadModel;
 using B3.Data.Core.Repositories;
 using Humanizer;
+using Inventory.Core.Configuration;
 using Inventory.Core.Domain.InventoryItem.Events;
 using Inventory.Core.Domain.InventoryItem.Model;
 using Inventory.Core.Domain.InventoryItem.Notifications;
@@ -77,7 +78,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 
 			// Events created by "loader" write the record but publish no InventoryItemTypeChanged
 			// notification. Every Apply handler below follows the same rule.
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -105,7 +106,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 					{
 						return;
 					}
-					throw new Exception($"{"InventoryItemType"} with ID '{aggregateID}' was not found in the read model class '{"InventoryItemTypeWriteHandler"}'");
+					throw new Exception($"{nameof(InventoryItemType)} with ID '{aggregateID}' was not found in the read model class '{nameof(InventoryItemTypeWriteHandler)}'");
 				}
 
 				if (queryResult.DateUpdated <= expirationDate)
@@ -137,7 +138,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 			// A default AggregateID means the stream held no events for this id.
 			if (item.AggregateID == default)
 			{
-				throw new Exception($"No {"InventoryItem".Humanize()} found for id '{aggregateID}'.  You must use a create command first.");
+				throw new Exception($"No {nameof(Model.InventoryItem).Humanize()} found for id '{aggregateID}'.  You must use a create command first.");
 			}
 
 			var repository = await _repositoryCacheInventoryItemType.GetRepositoryForTenant(tenantCode);
@@ -169,7 +170,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -182,7 +183,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -195,7 +196,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -208,7 +209,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -221,7 +222,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -234,7 +235,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -247,7 +248,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -260,7 +261,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -273,7 +274,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 		{
 			await Rebuild(e.AggregateID, tenantCode, e.CreatedBy, CancellationToken.None);
 
-			if (e.CreatedBy != "loader")
+			if (e.CreatedBy != Constants.DATALOADER_CREATEDBY_NAME)
 			{
 				await Hub.PublishAsync(new InventoryItemTypeChanged
 				{
@@ -294,7 +295,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 			}
 			else
 			{
-				_errorLogger.AddWarningToErrorLog($"Could not find repository '{"_repositoryCacheInventoryItemType"}' for tenant '{tenantCode}'", LogMetaData.Create(tenantCode));
+				_errorLogger.AddWarningToErrorLog($"Could not find repository '{nameof(_repositoryCacheInventoryItemType)}' for tenant '{tenantCode}'", LogMetaData.Create(tenantCode));
 			}
 		}
 	}
