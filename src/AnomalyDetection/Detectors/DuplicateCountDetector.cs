@@ -107,7 +107,7 @@ public class DuplicateCountDetector : IAnomalyDetector
                 InventoryItemFriendlyID = context.InventoryItemFriendlyID,
                 AnomalyType = DetectorName,
                 Severity = DetermineSeverity(sequence.Count),
-                ConfidenceScore = CalculateRiskScore(sequence.Count),
+                ConfidenceScore = CalculateConfidence(sequence.Count),
                 Description = $"{sequence.Count} identical consecutive FINAL counts of {sequence[0].Quantity} within {(sequence.Last().Created - sequence.First().Created).TotalSeconds:F1} seconds",
                 DetectionAlgorithm = DetectorName,
                 Status = "New",
@@ -136,7 +136,7 @@ public class DuplicateCountDetector : IAnomalyDetector
         return "Medium";
     }
     
-    private decimal CalculateRiskScore(int duplicateCount)
+    private decimal CalculateConfidence(int duplicateCount)
     {
         // Confidence that this is a genuine anomaly increases with duplicate count
         decimal baseConfidence = 0.50m; // Base 50% confidence

@@ -98,7 +98,7 @@ public class InventoryDropDetector : IAnomalyDetector
                     InventoryItemFriendlyID = context.InventoryItemFriendlyID,
                     AnomalyType = DetectorName,
                     Severity = DetermineSeverity(dropPercentage, dropAmount),
-                    ConfidenceScore = CalculateRiskScore(dropPercentage, dropAmount, expectedDrop),
+                    ConfidenceScore = CalculateConfidence(dropPercentage, dropAmount, expectedDrop),
                     Description = $"Inventory dropped by {dropAmount:F2} ({dropPercentage:P0}) from {previous.Quantity:F2} to {current.Quantity:F2} in {hoursElapsed:F1} hours between FINAL counts",
                     DetectionAlgorithm = DetectorName,
                     Status = "New",
@@ -129,7 +129,7 @@ public class InventoryDropDetector : IAnomalyDetector
         return "Medium";
     }
     
-    private decimal CalculateRiskScore(decimal dropPercentage, decimal dropAmount, decimal expectedDrop)
+    private decimal CalculateConfidence(decimal dropPercentage, decimal dropAmount, decimal expectedDrop)
     {
         // Higher score for larger drops relative to expected consumption
         decimal percentageScore = Math.Min(1.0m, dropPercentage);

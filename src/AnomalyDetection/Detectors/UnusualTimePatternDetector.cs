@@ -61,7 +61,7 @@ public class UnusualTimePatternDetector : IAnomalyDetector
                 // Late-night status only raises the severity and confidence. A late-night hour
                 // that is in the typical set is not flagged at all.
                 var severity = isLateNight ? "High" : "Medium";
-                var riskScore = isLateNight ? 0.70m : 0.50m;
+                var confidence = isLateNight ? 0.70m : 0.50m;
                 
                 var anomalyData = new Dictionary<string, object>
                 {
@@ -78,7 +78,7 @@ public class UnusualTimePatternDetector : IAnomalyDetector
                     InventoryItemFriendlyID = context.InventoryItemFriendlyID,
                     AnomalyType = DetectorName,
                     Severity = severity,
-                ConfidenceScore = riskScore,
+                ConfidenceScore = confidence,
                 Description = $"FINAL count performed at {countEvent.Created:HH:mm} UTC, outside typical hours: {string.Join(", ", typicalHours.Select(h => $"{h:D2}:00"))}",
                 DetectionAlgorithm = DetectorName,
                     Status = "New",

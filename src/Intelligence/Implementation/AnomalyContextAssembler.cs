@@ -100,11 +100,11 @@ public class AnomalyContextAssembler : IAnomalyContextAssembler
             // RecentCounts is sorted newest first, so index 1 is the second-newest count and
             // FirstOrDefault is the newest. For example, counts of 12 (newest) then 20 with a unit
             // cost of 3.50 give |20 − 12| × 3.50 = 28.00.
-            var latest = context.RecentCounts.ElementAtOrDefault(1);
-            var prior = context.RecentCounts.FirstOrDefault();
-            if (latest != null && prior != null)
+            var prior = context.RecentCounts.ElementAtOrDefault(1);
+            var latest = context.RecentCounts.FirstOrDefault();
+            if (prior != null && latest != null)
             {
-                var quantityDelta = latest.Quantity - prior.Quantity;
+                var quantityDelta = prior.Quantity - latest.Quantity;
                 // Math.Abs makes the impact the same size for a gain or a loss. It is zero when
                 // the item type was not found.
                 context.EstimatedFinancialImpact = Math.Abs(quantityDelta) * context.UnitCost;
