@@ -45,9 +45,8 @@ namespace Inventory.Core
             var connectionString = (await _tenantCatalog.GetDataStoreConfiguration(tenantCode, tag)).ConnectionString;
             // A new MySQL repository is built on each call rather than cached per tenant, so
             // callers must not depend on shared state between calls.
-            var repository = new B3.Data.MySQL.Repositories.MySQLRepository<TEntity, TEntityIdentifier>(
+            return new B3.Data.MySQL.Repositories.MySQLRepository<TEntity, TEntityIdentifier>(
                 connectionString, _errorLogger, true);
-            return repository;
         }
     }
 }

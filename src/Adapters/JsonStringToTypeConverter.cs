@@ -14,7 +14,7 @@ internal class JsonStringToTypeConverter<T> : JsonConverter<T>
         var str = reader.Value.ToString();
         // A value that is itself a JSON-encoded string is unwrapped once before the inner JSON is
         // deserialized into T.
-        if (str.StartsWith('"') == true)
+        if (str.StartsWith('"'))
         {
             // The string came as a Json encoded string not an actual object
             return JsonConvert.DeserializeObject<T>(JsonConvert.DeserializeObject<string>(str));

@@ -241,14 +241,12 @@ public class AnomalyDetectionEngine : IAnomalyDetectionEngine
 
             // Only JSON and Markdown are handled. Any other format throws ArgumentException, which
             // is then logged and rethrown like other failures.
-            var report = format switch
+            return format switch
             {
                 ReportFormat.JSON => await _reportGenerator.GenerateJSONReport(anomalies, tenantCode, endDate, cancellationToken),
                 ReportFormat.Markdown => await _reportGenerator.GenerateMarkdownReport(anomalies, tenantCode, endDate, cancellationToken),
                 _ => throw new ArgumentException($"Unsupported report format: {format}")
             };
-
-            return report;
         }
         catch (Exception ex)
         {
@@ -342,5 +340,5 @@ public class AnomalyDetectionEngine : IAnomalyDetectionEngine
         }
     }
 
-    #endregion region
+    #endregion
 }

@@ -147,7 +147,7 @@ public class AnomalyContextAssembler : IAnomalyContextAssembler
             }
 
             // Keeps at most the 20 newest counts for this item.
-            var itemCounts = history
+            return history
                 .Where(c => c.InventoryItemName == itemName)
                 .OrderByDescending(c => c.DateCounted)
                 .Take(20)
@@ -159,8 +159,6 @@ public class AnomalyContextAssembler : IAnomalyContextAssembler
                     CountedBy = null // InventoryItemCountHistory doesn't carry user ID
                 })
                 .ToList();
-
-            return itemCounts;
         }
         catch
         {

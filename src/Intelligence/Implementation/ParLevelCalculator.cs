@@ -45,10 +45,9 @@ namespace Inventory.Core.Intelligence.Implementation
 
             // The lead time is floored at one day, so a 0.5-day estimate is treated as 1 day.
             var leadTimeDays = Math.Max(1m, profile.EstimatedLeadTimeDays);
-            var zScore = DefaultServiceLevelZScore;
 
             // Safety Stock (units) = Z * StdDev * sqrt(LeadTime)
-            var safetyStockUnits = zScore
+            var safetyStockUnits = DefaultServiceLevelZScore
                 * profile.ConsumptionStdDev
                 * (decimal)Math.Sqrt((double)leadTimeDays);
 

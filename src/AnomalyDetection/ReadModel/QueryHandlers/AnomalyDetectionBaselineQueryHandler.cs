@@ -54,7 +54,6 @@ public class AnomalyDetectionBaselineQueryHandler : IAnomalyDetectionBaselineQue
         // tenant's baseline count.
         var allBaselines = await repository.GetAll();
 
-        var staleBaselines = allBaselines.Where(b => b.LastCountDate < olderThan).ToList();
-        return staleBaselines;
+        return allBaselines.Where(b => b.LastCountDate < olderThan).ToList();
     }
 }

@@ -18,8 +18,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.QueryHandlers
 		public async Task<IEnumerable<InventoryItemCountHistory>> GetByLocation(LocationRecord location, string tenantCode)
 		{
 			var repository = await _repositoryCache.GetRepositoryForTenant(tenantCode);
-			var result = await repository.GetBy("LocationFriendlyID", location.LocationName);
-			return result;
+			return await repository.GetBy("LocationFriendlyID", location.LocationName);
 		}
 
 		/// <summary>

@@ -54,8 +54,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.QueryHandlers
 		public async Task<IEnumerable<InventoryItemType>> GetByGroupName(string groupName, string tenantCode)
 		{
 			var repository = await _repositoryCache.GetRepositoryForTenant(tenantCode);
-			var result = await repository.GetBy("GroupName", groupName);
-			return result;
+			return await repository.GetBy("GroupName", groupName);
 		}
 
 		/// <summary>

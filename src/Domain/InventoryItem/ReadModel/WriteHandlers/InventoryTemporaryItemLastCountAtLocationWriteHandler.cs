@@ -59,7 +59,7 @@ namespace Inventory.Core.Domain.InventoryItem.ReadModel.WriteHandlers
 				// key comes from a checked aggregate.
 				hydratedCountedItem.Validate(tenantCode);
 
-				var lastCountRecord = await (await _tempRepositoryCache.GetRepositoryForTenant(tenantCode)).GetByFriendlyID(hydratedCountedItem.FriendlyID, true);
+				var lastCountRecord = await tempRepository.GetByFriendlyID(hydratedCountedItem.FriendlyID, true);
 				// With no record yet, a new one is created. Otherwise only the count fields are
 				// overwritten, and the name and location set when the record was created stay as
 				// they were.

@@ -43,7 +43,6 @@ public class VendorOrderRecordQueryHandler(IEntityRepositoryCache<VendorOrderRec
     public async Task<IEnumerable<VendorOrderRecord>> GetNotPlaced(string tenantCode)
     {
         var repo = await repositoryCache.GetRepositoryForTenant(tenantCode); 
-        var vendorOrders = await repo.GetBy(nameof(VendorOrderRecord.IsVendorOrderPlaced), false);
-        return vendorOrders;
+        return await repo.GetBy(nameof(VendorOrderRecord.IsVendorOrderPlaced), false);
     }
 }
